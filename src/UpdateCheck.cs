@@ -2,8 +2,10 @@ namespace NaverKin
 {
     using System;
     using System.ComponentModel;
+    using System.Configuration;
     using System.Diagnostics;
     using System.Drawing;
+    using System.IO;
     using System.Net;
     using System.Reflection;
     using System.Windows.Forms;
@@ -34,7 +36,7 @@ namespace NaverKin
         {
             this.InitializeComponent();
             this.DownloadFile(
-                "http://publish.example/Csharp/NaverKin/NaverKinUpdater.exe",
+                ConfigurationManager.AppSettings["UpdateUrl"],
                 @"C:\LantanixTemp/NaverKinUpdater.exe");
         }
 
@@ -53,6 +55,9 @@ namespace NaverKin
                 Uri URL = URLAddress.StartsWith("http://", StringComparison.OrdinalIgnoreCase)
                     ? new Uri(URLAddress)
                     : new Uri("http://" + URLAddress);
+
+                // 저장 폴더 생성
+                Directory.CreateDirectory(Path.GetDirectoryName(Location));
 
                 // 다운로드 시작
                 this.sw.Start();
