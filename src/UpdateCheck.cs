@@ -53,6 +53,7 @@ namespace NaverKin
                 this.webclient.DownloadFileCompleted += new AsyncCompletedEventHandler(this.Completed);
                 this.webclient.DownloadProgressChanged += new DownloadProgressChangedEventHandler(this.ProgressChanged);
                 Uri URL = URLAddress.StartsWith("http://", StringComparison.OrdinalIgnoreCase)
+                    || URLAddress.StartsWith("https://", StringComparison.OrdinalIgnoreCase)
                     ? new Uri(URLAddress)
                     : new Uri("http://" + URLAddress);
 
@@ -64,7 +65,7 @@ namespace NaverKin
 
                 try
                 {
-                    this.webclient.DownloadFileAsync(URL, Location);
+                    this.webclient.DownloadFileAsync(URL, Location, Location);
                 }
 
                 catch (Exception)
@@ -104,6 +105,14 @@ namespace NaverKin
         private void Completed(object sender, AsyncCompletedEventArgs e)
         {
             this.sw.Reset();
+
+            // 실패하거나 취소되면 받다 만 파일을 지우고 실패로 닫음
+            if (e.Error != null || e.Cancelled)
+            {
+                File.Delete((string)e.UserState);
+                this.DialogResult = DialogResult.Abort;
+            }
+
             this.Close();
         }
 

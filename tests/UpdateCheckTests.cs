@@ -4,7 +4,9 @@ namespace NaverKin.Tests
     using System.Collections.Concurrent;
     using System.IO;
     using System.Net;
+    using System.Net.Sockets;
     using System.Threading;
+    using System.Threading.Tasks;
     using System.Windows.Forms;
     using Xunit;
 
@@ -42,12 +44,50 @@ namespace NaverKin.Tests
         }
 
         [Fact]
-        public void ClosesItselfWhenServerAnswersNotFound()
+        public void ClosesAsFailedWithoutFileWhenServerAnswersNotFound()
         {
+            DialogResult result = DialogResult.None;
             using (this.Serve(404, new byte[0]))
             {
-                Assert.True(this.RunWindow((sender, e) => { }));
+                Assert.True(this.RunWindow((sender, e) => result = ((Form)sender).DialogResult));
             }
+
+            Assert.Equal(DialogResult.Abort, result);
+            Assert.False(File.Exists(SavePath));
+        }
+
+        [Fact]
+        public void KeepsHttpsAddressAsItIs()
+        {
+            // 첫 바이트를 읽고 끊는 서버: TLS 로 오면 0x16 (핸드셰이크)
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 18081);
+            listener.Start();
+            Task<int> firstByte = listener.AcceptTcpClientAsync().ContinueWith(accepted =>
+            {
+                using (TcpClient client = accepted.Result)
+                {
+                    return client.GetStream().ReadByte();
+                }
+            });
+
+            // 설정 주소의 다운로드가 끝나 닫힐 때 https 주소로 한 번 더 받음
+            bool again = true;
+            using (this.Serve(404, new byte[0]))
+            {
+                Assert.True(this.RunWindow((sender, e) =>
+                {
+                    if (again)
+                    {
+                        again = false;
+                        e.Cancel = true;
+                        ((UpdateCheck)sender).DownloadFile("https://127.0.0.1:18081/NaverKinUpdater.exe", SavePath);
+                    }
+                }));
+            }
+
+            listener.Stop();
+            Assert.Equal(TaskStatus.RanToCompletion, firstByte.Status);
+            Assert.Equal(0x16, firstByte.Result);
         }
 
         // 테스트 App.config의 UpdateUrl 에서 한 번 응답하는 서버
